@@ -19,7 +19,7 @@ namespace CueMounter.DokanStructure {
 			dokanOptions.ThreadCount = 1;
 			dokanOptions.VolumeLabel = "Cue Mounter";
 			var operations = new DokanDirectoryOperations(currentOptions.RootDirectories);
-			Dokan.DokanNet.DokanMain(dokanOptions, operations);
+			Dokan.DokanNet.DokanMain(dokanOptions, new DokanOperationsDebugProxy(operations));
 		}
 
 		public bool IsMounted {

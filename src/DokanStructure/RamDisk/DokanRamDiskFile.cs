@@ -67,7 +67,7 @@ namespace CueMounter.DokanStructure.RamDisk {
 
         public override long Read(long fileOffset, byte[] buffer, long bufferOffset, long length) {
             long bytesRead = 0;
-            while(bytesRead < length) {
+            while(length > 0) {
                 // Splits the file offset into a block index and a position inside that block.
                 int currentBlock = (int)(fileOffset / BlockSize);
                 int currentBlockOffset = (int)(fileOffset - (BlockSize * currentBlock));
@@ -96,7 +96,7 @@ namespace CueMounter.DokanStructure.RamDisk {
 
             long bytesWritten = 0;
 
-            while (bytesWritten < length) {
+            while (length > 0) {
                 int currentBlock = (int)(fileOffset / BlockSize);
                 int currentBlockOffset = (int)(fileOffset - (BlockSize * currentBlock));
                 long bytesToWrite = Math.Min(BlockSize - currentBlockOffset, Math.Min(length, this.FileLength - fileOffset));

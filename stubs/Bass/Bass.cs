@@ -260,10 +260,33 @@ namespace Un4seen.Bass
 
         private static DecodeStream OpenMpeg(string file)
         {
+            if (!StartsWithMpegFrame(file))
+                throw new InvalidDataException("Not an MPEG audio file");
             var reader = new MpegFile(file);
             long floatFrame = sizeof(float) * reader.Channels;
             return new DecodeStream(reader, reader.SampleRate, reader.Channels, reader.Length / floatFrame,
                 reader.ReadSamples, frame => reader.Position = frame * floatFrame);
+        }
+
+        /// <summary>
+        /// An MPEG audio file begins with a frame's sync bits, after its ID3v2 tag and padding where
+        /// it has them. NLayer alone searches any file for sync bits and takes FLAC or noise too.
+        /// </summary>
+        private static bool StartsWithMpegFrame(string file)
+        {
+            using (var stream = File.OpenRead(file))
+            {
+                var tag = new byte[10];
+                if (stream.Read(tag, 0, tag.Length) == tag.Length && tag[0] == 'I' && tag[1] == 'D' && tag[2] == '3')
+                    stream.Position = tag.Length + ((tag[5] & 0x10) != 0 ? 10 : 0) + (tag[6] << 21 | tag[7] << 14 | tag[8] << 7 | tag[9]);
+                else
+                    stream.Position = 0;
+                int first;
+                while ((first = stream.ReadByte()) == 0)
+                {
+                }
+                return first == 0xFF && (stream.ReadByte() & 0xE0) == 0xE0;
+            }
         }
 
         public int Read(byte[] buffer, int offset, int length)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -59,7 +58,7 @@ namespace CueMounter.Tests
                 TestFiles.WriteWave(folder, "a.wav", TestFiles.Noise(75)),
                 Path.Combine(folder, "missing.wav") });
             form.Show();
-            var list = (ListView)typeof(AuCDTectForm).GetField("listResults", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+            var list = TestFiles.Field<ListView>(form, "listResults");
             TestFiles.WaitFor(() => list.Items.Cast<ListViewItem>().All(item => item.SubItems[1].Text != ""));
 
             Assert.Equal("a.wav", list.Items[0].Text);

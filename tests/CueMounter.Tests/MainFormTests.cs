@@ -9,17 +9,12 @@ namespace CueMounter.Tests
 {
     public class MainFormTests
     {
-        private static T Field<T>(MainForm form, string name)
-        {
-            return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        }
-
         /// <summary>
         /// True when no mount, unmount or close holds the form's lock.
         /// </summary>
         private static bool Idle(MainForm form)
         {
-            object syncRoot = Field<object>(form, "syncRoot");
+            object syncRoot = TestFiles.Field<object>(form, "syncRoot");
             if (!Monitor.TryEnter(syncRoot)) return false;
             Monitor.Exit(syncRoot);
             return true;
@@ -39,13 +34,13 @@ namespace CueMounter.Tests
             form.Show();
             Application.DoEvents();
 
-            var combo = Field<ComboBox>(form, "comboDriveLetter");
+            var combo = TestFiles.Field<ComboBox>(form, "comboDriveLetter");
             // No drive letter is in use on this machine.
             Assert.Equal(Enumerable.Range('A', 26).Select(c => (char)c + ":"), combo.Items.Cast<string>());
             Assert.Equal("X:", combo.SelectedItem);
-            Assert.Equal("Drop .cue or audio file here to mount", Field<Label>(form, "labelStatus").Text);
-            Assert.False(Field<Button>(form, "btnUnmount").Enabled);
-            Assert.False(Field<Button>(form, "btnAuCDTect").Enabled);
+            Assert.Equal("Drop .cue or audio file here to mount", TestFiles.Field<Label>(form, "labelStatus").Text);
+            Assert.False(TestFiles.Field<Button>(form, "btnUnmount").Enabled);
+            Assert.False(TestFiles.Field<Button>(form, "btnAuCDTect").Enabled);
             form.Close();
             TestFiles.WaitFor(() => form.IsDisposed);
         }
@@ -58,20 +53,20 @@ namespace CueMounter.Tests
             string cue = TestFiles.WriteCue(folder, "album.wav");
             var form = new MainForm();
             form.Show();
-            var status = Field<Label>(form, "labelStatus");
+            var status = TestFiles.Field<Label>(form, "labelStatus");
 
             Drop(form, TestFiles.WriteCue(TestFiles.NewFolder(), "missing.wav"));
             TestFiles.WaitFor(() => status.Text == "Error initializing album.cue..." && Idle(form));
             Drop(form, cue);
             TestFiles.WaitFor(() => status.Text == "album.cue mounted" && DokanNet.Mounted('X') != null && Idle(form));
-            Assert.True(Field<Button>(form, "btnAuCDTect").Enabled);
+            Assert.True(TestFiles.Field<Button>(form, "btnAuCDTect").Enabled);
 
-            Field<ComboBox>(form, "comboDriveLetter").SelectedItem = "Y:";
+            TestFiles.Field<ComboBox>(form, "comboDriveLetter").SelectedItem = "Y:";
             TestFiles.WaitFor(() => DokanNet.Mounted('Y') != null && DokanNet.Mounted('X') == null && Idle(form));
 
-            Field<Button>(form, "btnUnmount").PerformClick();
+            TestFiles.Field<Button>(form, "btnUnmount").PerformClick();
             TestFiles.WaitFor(() => status.Text == "Drop .cue or audio file here to mount" && DokanNet.Mounted('Y') == null && Idle(form));
-            Assert.False(Field<Button>(form, "btnUnmount").Enabled);
+            Assert.False(TestFiles.Field<Button>(form, "btnUnmount").Enabled);
 
             Drop(form, cue);
             TestFiles.WaitFor(() => DokanNet.Mounted('Y') != null && Idle(form));

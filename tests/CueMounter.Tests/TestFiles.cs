@@ -12,15 +12,23 @@ namespace CueMounter.Tests
 {
     /// <summary>
     /// Test data written to a new temporary folder: 44.1 kHz 16-bit stereo WAV files of noise and a
-    /// cue sheet for them.
+    /// cue sheet for them. The run's folders are deleted at the end of the run.
     /// </summary>
     static class TestFiles
     {
         public const int BytesPerFrame = 2352;
 
+        private static readonly string runFolder = Path.Combine(Path.GetTempPath(), "cuemounter-" + Guid.NewGuid().ToString("N"));
+
+        static TestFiles()
+        {
+            // xunit runs the tests in an AppDomain of their own, which unloads at the end of the run.
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => Directory.Delete(runFolder, true);
+        }
+
         public static string NewFolder()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "cuemounter-" + Guid.NewGuid().ToString("N"));
+            string folder = Path.Combine(runFolder, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             return folder;
         }

@@ -52,8 +52,10 @@ namespace CueMounter {
         public override long Read(long fileOffset, byte[] buffer, long bufferOffset, long length) {
             PopulateBytes();
             // Caps the read at the bytes left after fileOffset, so the end of the file returns a
-            // short read.
+            // short read, and a read past the end none.
             long readLength = Math.Min(this.bytes.Length - fileOffset, length);
+            if (readLength <= 0)
+                return 0;
             Array.Copy(this.bytes, fileOffset, buffer, bufferOffset, readLength);
             return readLength;
         }

@@ -454,8 +454,8 @@ namespace CueMounter.DokanStructure
         }
 
         /// <summary>
-        /// Used for both Create and Append. An existing file is opened as it is and is not
-        /// truncated. An existing directory of that name is refused.
+        /// Used for both Create and Append. An existing file is opened as it is; for Create the
+        /// caller then empties it. An existing directory of that name is refused.
         /// </summary>
         public int CreateFile_Create(string[] path, FileAccess access, FileShare share, FileOptions options, DokanFileInfo info)
         {
@@ -590,7 +590,7 @@ namespace CueMounter.DokanStructure
         }
 
         /// <summary>
-        /// An existing file is returned without its length being changed.
+        /// An existing file is emptied; a missing one is not created.
         /// </summary>
         public int CreateFile_Truncate(string[] path, FileAccess access, FileShare share, FileOptions options, DokanFileInfo info)
         {
@@ -601,23 +601,18 @@ namespace CueMounter.DokanStructure
                 var dir = root.GetDirectory(dirpath);
                 if (dir != null)
                 {
-                    if (dir.GetFile(filename) != null)
+                    var file = dir.GetFile(filename);
+                    if (file != null)
                     {
+                        if (!file.CanWrite)
+                            return -ERROR_ACCESS_DENIED;
+                        file.Length = 0;
                         return 0;
                     }
                     if (dir.GetDirectory(filename) != null)
                     {
                         info.IsDirectory = true;
                         return ERROR_ALREADY_EXISTS;
-                    }
-                    try
-                    {
-                        dir.CreateFile(filename);
-                        return 0;
-                    }
-                    catch
-                    {
-                        continue;
                     }
                 }
             }
@@ -639,7 +634,8 @@ namespace CueMounter.DokanStructure
                 case System.IO.FileMode.Append:
                     return CreateFile_Create(path, access, share, options, info);
                 case System.IO.FileMode.Create:
-                    return CreateFile_Create(path, access, share, options, info);
+                    int created = CreateFile_Create(path, access, share, options, info);
+                    return created == 0 ? SetEndOfFile(filename, 0, info) : created;
                 case System.IO.FileMode.CreateNew:
                     return CreateFile_CreateNew(path, access, share, options, info);
                 case System.IO.FileMode.Open:

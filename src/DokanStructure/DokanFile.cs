@@ -128,11 +128,14 @@ namespace CueMounter.DokanStructure
         }
 
         /// <summary>
-        /// Writes do not update Cache, so cached bytes can differ from the target after a write.
+        /// The written bytes that fall within Cache are copied there too, so reads see them.
         /// </summary>
         public override long Write(long fileOffset, byte[] buffer, long bufferOffset, long length)
         {
-            return Target.Write(fileOffset, buffer, bufferOffset, length);
+            long written = Target.Write(fileOffset, buffer, bufferOffset, length);
+            if (fileOffset < Cache.Length)
+                Array.Copy(buffer, bufferOffset, Cache, fileOffset, Math.Min(Cache.Length - fileOffset, written));
+            return written;
         }
     }
 }

@@ -51,9 +51,9 @@ namespace CueMounter.Tests
             return fileInfo.Length;
         }
 
-        private int Create(string path)
+        private int Create(string path, FileMode mode = FileMode.CreateNew)
         {
-            return drive.CreateFile(path, FileAccess.ReadWrite, FileShare.None, FileMode.CreateNew, FileOptions.None, info);
+            return drive.CreateFile(path, FileAccess.ReadWrite, FileShare.None, mode, FileOptions.None, info);
         }
 
         private void Write(string path, byte[] data, long offset)
@@ -85,6 +85,14 @@ namespace CueMounter.Tests
             Assert.Equal("hello", Encoding.ASCII.GetString(TestFiles.Read(drive, "/dst/note.txt", 0, 100)));
             Assert.Equal(0, drive.SetEndOfFile("/dst/note.txt", 2, info));
             Assert.Equal("he", File.ReadAllText(real));
+            // Create and Truncate empty an existing file; Truncate creates none.
+            Assert.Equal(0, Create("/dst/note.txt", FileMode.Create));
+            Write("/dst/note.txt", Encoding.ASCII.GetBytes("h"), 0);
+            Assert.Equal("h", File.ReadAllText(real));
+            Assert.Equal(0, Create("/dst/note.txt", FileMode.Truncate));
+            Assert.Equal("", File.ReadAllText(real));
+            Assert.Equal(-2, Create("/dst/none.txt", FileMode.Truncate));
+            Assert.False(File.Exists(Path.Combine(folder, "none.txt")));
 
             Assert.Equal(0, drive.MoveFile("/dst/note.txt", "/dst/renamed.txt", false, info));
             Assert.False(File.Exists(real));
@@ -106,14 +114,37 @@ namespace CueMounter.Tests
             Assert.Equal(offset + data.Length, LengthOf("/ramdisk/data.bin"));
             Assert.Equal(0, drive.SetEndOfFile("/ramdisk/data.bin", 10, info));
             Assert.Equal(10, TestFiles.Read(drive, "/ramdisk/data.bin", 0, 4096).Length);
+            Assert.Empty(TestFiles.Read(drive, "/ramdisk/data.bin", 100, 4096));
 
             Assert.Equal(0, drive.MoveFile("/ramdisk/data.bin", "/ramdisk/folder/moved.bin", false, info));
             Assert.Equal(new[] { ".", "..", "folder" }, List("/ramdisk"));
             Assert.Equal(10, LengthOf("/ramdisk/folder/moved.bin"));
             Assert.Equal(-183, Create("/ramdisk/folder/moved.bin"));
+            // A move onto a name in use keeps both entries, unless a file may replace the other.
+            Assert.Equal(0, Create("/ramdisk/empty.bin"));
+            Assert.Equal(-5, drive.MoveFile("/ramdisk/empty.bin", "/ramdisk/folder/moved.bin", false, info));
+            Assert.Equal(10, LengthOf("/ramdisk/folder/moved.bin"));
+            Assert.Equal(0, drive.MoveFile("/ramdisk/empty.bin", "/ramdisk/folder/moved.bin", true, info));
+            Assert.Equal(0, LengthOf("/ramdisk/folder/moved.bin"));
+            Assert.Equal(0, drive.CreateDirectory("/ramdisk/other", info));
+            Assert.Equal(-5, drive.MoveFile("/ramdisk/other", "/ramdisk/folder", false, info));
+            Assert.Equal(new[] { ".", "..", "folder", "other" }, List("/ramdisk"));
+            Assert.Equal(0, drive.DeleteDirectory("/ramdisk/other", info));
             Assert.Equal(0, drive.DeleteFile("/ramdisk/folder/moved.bin", info));
             Assert.Equal(0, drive.DeleteDirectory("/ramdisk/folder", info));
             Assert.Equal(new[] { ".", ".." }, List("/ramdisk"));
+        }
+
+        [Fact]
+        public void CachedFileReadsBackWhatWasWritten()
+        {
+            var target = new DokanRamDiskFile("a.bin");
+            target.Write(0, new byte[] { 1, 2, 3 }, 0, 3);
+            var cached = new DokanCachedReadFile(target, 1024);
+            cached.Write(1, new byte[] { 9 }, 0, 1);
+            var read = new byte[3];
+            Assert.Equal(3, cached.Read(0, read, 0, 3));
+            Assert.Equal(new byte[] { 1, 9, 3 }, read);
         }
 
         [Fact]

@@ -131,6 +131,10 @@ namespace CueMounter.DokanStructure.RamDisk
             // left half-moved.
             if (dir == null || oldDir == null || newDir == null)
                 throw new IOException();
+            // A directory already under the new name is not replaced.
+            var existing = newDir.GetDirectory(newPath[newPath.Length - 1]);
+            if (existing != null && existing != dir)
+                throw new IOException();
 
             // Do the move
             oldDir.DeleteDirectory(dir);
@@ -151,6 +155,14 @@ namespace CueMounter.DokanStructure.RamDisk
 
             if (file == null || oldDir == null || newDir == null)
                 throw new IOException();
+            // A file already under the new name goes only when replace is asked for.
+            var existing = (DokanRamDiskFile)newDir.GetFile(newPath[newPath.Length - 1]);
+            if (existing != null && existing != file)
+            {
+                if (!replace)
+                    throw new IOException();
+                newDir.DeleteFile(existing);
+            }
 
             // Do the move
             oldDir.DeleteFile(file);

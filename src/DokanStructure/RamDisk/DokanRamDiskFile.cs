@@ -49,6 +49,11 @@ namespace CueMounter.DokanStructure.RamDisk {
                 }else if (neededBlocks > this.Blocks.Count) {
                     this.Blocks.AddRange(Enumerable.Range(0, neededBlocks - this.Blocks.Count).Select(i => new byte[BlockSize]));
                 }
+                // Bytes cut off inside the last kept block are cleared, so growing again reads zeros.
+                if (value < this.FileLength && value % BlockSize != 0) {
+                    int kept = (int)(value % BlockSize);
+                    Array.Clear(this.Blocks[neededBlocks - 1], kept, BlockSize - kept);
+                }
                 this.FileLength = value;
             }
         }
@@ -76,7 +81,7 @@ namespace CueMounter.DokanStructure.RamDisk {
                 long bytesToRead = Math.Min(BlockSize - currentBlockOffset, Math.Min(length, this.FileLength - fileOffset));
                 // Reaching FileLength stops the loop, so a read at or beyond the end returns fewer
                 // bytes than asked.
-                if (bytesToRead == 0) {
+                if (bytesToRead <= 0) {
                     break;
                 }
 

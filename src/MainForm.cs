@@ -91,7 +91,8 @@ namespace CueMounter
 
         /// <summary>
         /// Runs the action on a new thread under syncRoot. TryEnter means a second operation is
-        /// rejected, not queued. failAction and the message run on that worker thread.
+        /// rejected, not queued. failAction and the message run on that worker thread, so failAction
+        /// reaches controls through Invoke.
         /// </summary>
         private void StartThreadWithSync(Action action, Action failAction = null, bool messageErrors = true)
         {
@@ -146,14 +147,15 @@ namespace CueMounter
             if (!Mounter.IsMounted) throw new System.InvalidOperationException("Can't unmount: not mounted");
             SetStatusTextSafe("Unmounting...");
             SetMountedStatusSafe(false);
-            // The roots are taken from CurrentOptions and disposed before Mounter.Unmount is
-            // called.
-            foreach (var root in Mounter.CurrentOptions.RootDirectories)
+            // The roots are taken from CurrentOptions and disposed once Mounter.Unmount has ended
+            // the drive's calls.
+            var roots = Mounter.CurrentOptions.RootDirectories;
+            CurrentFile = null;
+            Mounter.Unmount();
+            foreach (var root in roots)
             {
                 root.Dispose();
             }
-            CurrentFile = null;
-            Mounter.Unmount();
         }
 
         private void Remount()
@@ -161,7 +163,10 @@ namespace CueMounter
             if (!Mounter.IsMounted) throw new System.InvalidOperationException("Can't unmount: not mounted");
             SetStatusTextSafe("Unmounting...");
             SetMountedStatusSafe(false);
-            Mounter.Unmount(); // don't dispose
+            // Mount makes new roots, so the old ones are disposed once unmounted.
+            var roots = Mounter.CurrentOptions.RootDirectories;
+            Mounter.Unmount();
+            foreach (var root in roots) root.Dispose();
             Mount(CurrentFile);
         }
 
@@ -179,7 +184,7 @@ namespace CueMounter
             },
             () =>
             {
-                comboDriveLetter.SelectedItem = DriveLetter + ":";
+                Invoke(new System.Action(() => comboDriveLetter.SelectedItem = DriveLetter + ":"));
             });
         }
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -63,6 +65,19 @@ namespace CueMounter.Tests
 
             TestFiles.Field<ComboBox>(form, "comboDriveLetter").SelectedItem = "Y:";
             TestFiles.WaitFor(() => DokanNet.Mounted('Y') != null && DokanNet.Mounted('X') == null && Idle(form));
+            // A letter chosen while another operation runs is put back, on the window's thread.
+            var combo = TestFiles.Field<ComboBox>(form, "comboDriveLetter");
+            var changedOn = new List<int>();
+            combo.SelectedIndexChanged += (sender, e) => changedOn.Add(Thread.CurrentThread.ManagedThreadId);
+            lock (TestFiles.Field<object>(form, "syncRoot"))
+            {
+                combo.SelectedItem = "Z:";
+                TestFiles.WaitFor(() => Application.OpenForms.Count == 2); // "Please wait ..."
+            }
+            var box = Application.OpenForms.Cast<Form>().Single(f => f != form);
+            box.Invoke(new Action(box.Close));
+            Assert.Equal("Y:", combo.SelectedItem);
+            Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId, Thread.CurrentThread.ManagedThreadId }, changedOn);
 
             TestFiles.Field<Button>(form, "btnUnmount").PerformClick();
             TestFiles.WaitFor(() => status.Text == "Drop .cue or audio file here to mount" && DokanNet.Mounted('Y') == null && Idle(form));

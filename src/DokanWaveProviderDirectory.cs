@@ -76,9 +76,13 @@ namespace CueMounter
             string artist = tag.JoinedPerformers;
             string title = tag.Title;
 
-            return (String.IsNullOrWhiteSpace(artist) ? "Unknown Artist" : artist)
+            // The characters that a file name can't hold are replaced as in DokanCueSheetFile.
+            return ((String.IsNullOrWhiteSpace(artist) ? "Unknown Artist" : artist)
                 + " - "
-                + (String.IsNullOrWhiteSpace(title) ? "Unknown Title" : title);
+                + (String.IsNullOrWhiteSpace(title) ? "Unknown Title" : title))
+                .Replace("|", "-").Replace(":", " -").Replace("/", " - ")
+                .Replace("*", "").Replace("<", "").Replace(">", "").Replace("\\", "")
+                .Replace("?", "").Replace("\"", "");
         }
 
         public override DokanFile[] Files

@@ -16,15 +16,16 @@ namespace CueMounter.Tests
             using (var tagged = TagLib.File.Create(path))
             {
                 tagged.Tag.Performers = new[] { "Some Artist" };
-                tagged.Tag.Title = "Some Title";
+                tagged.Tag.Title = "Either/Or";
                 tagged.Save();
             }
             var dir = DokanDirectoryFactory.GetFileProvider(path);
 
-            Assert.Equal(new[] { "Some Artist - Some Title.wav", "Info.txt" }, dir.Files.Select(f => f.Name));
+            // A tag's '/' would split the name into a folder and a file.
+            Assert.Equal(new[] { "Some Artist - Either - Or.wav", "Info.txt" }, dir.Files.Select(f => f.Name));
             var info = new byte[dir.Files[1].Length];
             dir.Files[1].Read(0, info, 0, info.Length);
-            Assert.Equal("Artist: Some Artist" + Environment.NewLine + "Title: Some Title" + Environment.NewLine, Encoding.UTF8.GetString(info));
+            Assert.Equal("Artist: Some Artist" + Environment.NewLine + "Title: Either/Or" + Environment.NewLine, Encoding.UTF8.GetString(info));
             var wave = new byte[dir.Files[0].Length];
             Assert.Equal(44 + pcm.Length, dir.Files[0].Read(0, wave, 0, wave.Length));
             Assert.Equal("RIFF", Encoding.ASCII.GetString(wave, 0, 4));

@@ -590,7 +590,7 @@ namespace CueMounter.DokanStructure
         }
 
         /// <summary>
-        /// An existing file is emptied; a missing one is not created.
+        /// An existing file is opened and the caller empties it; a missing one is not created.
         /// </summary>
         public int CreateFile_Truncate(string[] path, FileAccess access, FileShare share, FileOptions options, DokanFileInfo info)
         {
@@ -601,12 +601,8 @@ namespace CueMounter.DokanStructure
                 var dir = root.GetDirectory(dirpath);
                 if (dir != null)
                 {
-                    var file = dir.GetFile(filename);
-                    if (file != null)
+                    if (dir.GetFile(filename) != null)
                     {
-                        if (!file.CanWrite)
-                            return -ERROR_ACCESS_DENIED;
-                        file.Length = 0;
                         return 0;
                     }
                     if (dir.GetDirectory(filename) != null)
@@ -643,7 +639,8 @@ namespace CueMounter.DokanStructure
                 case System.IO.FileMode.OpenOrCreate:
                     return CreateFile_OpenOrCreate(path, access, share, options, info);
                 case System.IO.FileMode.Truncate:
-                    return CreateFile_Truncate(path, access, share, options, info);
+                    int opened = CreateFile_Truncate(path, access, share, options, info);
+                    return opened == 0 ? SetEndOfFile(filename, 0, info) : opened;
             }
             throw new NotImplementedException();
         }

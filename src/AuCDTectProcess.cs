@@ -36,6 +36,8 @@ namespace CueMounter
 
             this.process.OutputDataReceived += new DataReceivedEventHandler(process_OutputDataReceived);
             this.process.EnableRaisingEvents = true;
+            // Once the tool has exited and its output has ended, the process is released.
+            this.process.Exited += (sender, e) => { this.process.WaitForExit(); this.process.Dispose(); };
         }
 
         void process_OutputDataReceived(object sender, DataReceivedEventArgs e)

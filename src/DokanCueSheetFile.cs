@@ -87,11 +87,19 @@ namespace CueMounter
         {
             // The index is zero-based, so track 0 becomes "01. Title.wav". Replacing or removing
             // the reserved characters can make two names the same.
-            return (index + 1).ToString("00") + ". " + Sheet.Tracks[index].TitleLatinOnly
+            return (index + 1).ToString("00") + ". " + ReplaceReservedCharacters(Sheet.Tracks[index].TitleLatinOnly)
+                + ".wav";
+        }
+
+        /// <summary>
+        /// Replaces or removes the characters that a file name can't hold.
+        /// </summary>
+        internal static string ReplaceReservedCharacters(string name)
+        {
+            return name
                 .Replace("|", "-").Replace(":", " -").Replace("/", " - ")
                 .Replace("*", "").Replace("<", "").Replace(">", "").Replace("\\", "")
-                .Replace("?", "").Replace("\"", "")
-                + ".wav";
+                .Replace("?", "").Replace("\"", "");
         }
 
         /// <summary>

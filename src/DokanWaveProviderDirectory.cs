@@ -76,13 +76,9 @@ namespace CueMounter
             string artist = tag.JoinedPerformers;
             string title = tag.Title;
 
-            // The characters that a file name can't hold are replaced as in DokanCueSheetFile.
-            return ((String.IsNullOrWhiteSpace(artist) ? "Unknown Artist" : artist)
+            return DokanCueSheetFile.ReplaceReservedCharacters((String.IsNullOrWhiteSpace(artist) ? "Unknown Artist" : artist)
                 + " - "
-                + (String.IsNullOrWhiteSpace(title) ? "Unknown Title" : title))
-                .Replace("|", "-").Replace(":", " -").Replace("/", " - ")
-                .Replace("*", "").Replace("<", "").Replace(">", "").Replace("\\", "")
-                .Replace("?", "").Replace("\"", "");
+                + (String.IsNullOrWhiteSpace(title) ? "Unknown Title" : title));
         }
 
         public override DokanFile[] Files

@@ -50,14 +50,14 @@ namespace CueMounter
 
         private void MainForm_Load(object sender, System.EventArgs e)
         {
-            SetStatusTextSafe("Drop .cue or audio file here to mount");
+            SetStatusTextSafe(MessageStrings.DropToMount);
             try
             {
                 Dokan.DokanNet.DokanVersion(); // check if dokan is installed
             }
             catch
             {
-                MessageBox.Show("Dokan not found. It is required and can be downloaded from the application website.", "Dokan Not Found", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(MessageStrings.DokanNotFound, "Dokan Not Found", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Close();
             }
         }
@@ -112,7 +112,7 @@ namespace CueMounter
                 else
                 {
                     if (failAction != null) failAction();
-                    if (messageErrors) MessageBox.Show("Please wait for the current operation to complete and try again");
+                    if (messageErrors) MessageBox.Show(MessageStrings.PleaseWait);
                 }
             }).Start();
         }
@@ -145,7 +145,7 @@ namespace CueMounter
         private void Unmount()
         {
             if (!Mounter.IsMounted) throw new System.InvalidOperationException("Can't unmount: not mounted");
-            SetStatusTextSafe("Unmounting...");
+            SetStatusTextSafe(MessageStrings.Unmounting);
             SetMountedStatusSafe(false);
             // The roots are taken from CurrentOptions and disposed once Mounter.Unmount has ended
             // the drive's calls.
@@ -161,7 +161,7 @@ namespace CueMounter
         private void Remount()
         {
             if (!Mounter.IsMounted) throw new System.InvalidOperationException("Can't unmount: not mounted");
-            SetStatusTextSafe("Unmounting...");
+            SetStatusTextSafe(MessageStrings.Unmounting);
             SetMountedStatusSafe(false);
             // Mount makes new roots, so the old ones are disposed once unmounted.
             var roots = Mounter.CurrentOptions.RootDirectories;
@@ -193,7 +193,7 @@ namespace CueMounter
             StartThreadWithSync(() =>
             {
                 Unmount();
-                SetStatusTextSafe("Drop .cue or audio file here to mount");
+                SetStatusTextSafe(MessageStrings.DropToMount);
             });
         }
 
@@ -209,14 +209,14 @@ namespace CueMounter
             if (fileNames.Length != 1)
             {
                 fileName = null;
-                errorMessage = "Please drop only 1 file";
+                errorMessage = MessageStrings.OnlyOneFile;
                 return false;
             }
             var file = fileNames[0];
             if (!DokanDirectoryFactory.CanGetFileProvider(file))
             {
                 fileName = null;
-                errorMessage = "This file format is not supported";
+                errorMessage = MessageStrings.UnsupportedFile;
                 return false;
             }
             fileName = file;
@@ -295,7 +295,7 @@ namespace CueMounter
             }
             catch
             {
-                MessageBox.Show("Drive not found. Please ensure you have mounted your files.");
+                MessageBox.Show(MessageStrings.DriveNotFound);
             }
         }
 

@@ -185,7 +185,7 @@ namespace CueMounter
         /// <summary>
         /// The number of bytes per second. The formula: SampleRate * BitsPerSample * Channels / 8
         /// </summary>
-        public int BytesPerSecond { get { return (int)(SampleRate * BitsPerSample * Channels / 8); } }
+        public int BytesPerSecond { get { return SampleRate * BitsPerSample * Channels / 8; } }
 
         /// <summary>
         /// Returns the number of samples per channel in the specified number of bytes.
@@ -258,9 +258,9 @@ namespace CueMounter
         /// </returns>
         public unsafe long Read(long streamOffset, byte[] buffer, long bufferOffset, long length)
         {
-            // streamOffset is relative to the span; offset1 is the absolute byte position in the
+            // streamOffset is relative to the span; absoluteOffset is the byte position in the
             // decoded stream.
-            long offset1 = byteOffset + streamOffset;
+            long absoluteOffset = byteOffset + streamOffset;
 
             // Caps the read at the end of the span, so the bytes of the next track are never
             // returned.
@@ -271,13 +271,13 @@ namespace CueMounter
 
             var position = Bass.BASS_ChannelGetPosition(id, BASSMode.BASS_POS_BYTES);
 
-            if (position != offset1)
+            if (position != absoluteOffset)
             {
                 // A small forward jump, as in sequential reads with gaps, is skipped by decoding;
                 // backward or far jumps use a real seek.
-                if (offset1 > position && offset1 - position < SkipDataThreshold)
+                if (absoluteOffset > position && absoluteOffset - position < SkipDataThreshold)
                 {
-                    var skipBytes = offset1 - position;
+                    var skipBytes = absoluteOffset - position;
                     // If the stream ends during the skip, the read reports 0 bytes instead of
                     // returning data from the wrong position.
                     if (SkipData(skipBytes) != skipBytes)
@@ -285,7 +285,7 @@ namespace CueMounter
                 }
                 else
                 {
-                    Bass.BASS_ChannelSetPosition(id, offset1, BASSMode.BASS_POS_BYTES);
+                    Bass.BASS_ChannelSetPosition(id, absoluteOffset, BASSMode.BASS_POS_BYTES);
                 }
             }
 
@@ -294,8 +294,7 @@ namespace CueMounter
             {
                 // numBytesLeft is cast to int, so each call reads at most int.MaxValue bytes; BASS
                 // may return fewer bytes or -1 on error.
-                long nr = Bass.BASS_ChannelGetData(id, (IntPtr)(dstPtr + bufferOffset), (int)numBytesLeft);
-                return nr;
+                return Bass.BASS_ChannelGetData(id, (IntPtr)(dstPtr + bufferOffset), (int)numBytesLeft);
             }
         }
 
@@ -318,7 +317,7 @@ namespace CueMounter
         public TimeSpan BytesToTime(long bytes)
         {
             // Example: 176400 bytes at 176400 bytes/s gives 1 second.
-            return TimeSpan.FromSeconds((double)bytes / (double)BytesPerSecond);
+            return TimeSpan.FromSeconds((double)bytes / BytesPerSecond);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace CueMounter {
             }
             // A supported extension still yields null when no wave provider can be made for the
             // file.
-            if (WaveProviderFactory.TryGetWaveProvider(targetFile)) {
+            if (WaveProviderFactory.CanGetWaveProvider(targetFile)) {
 				var waveProvider = WaveProviderFactory.GetWaveProvider(targetFile);
 				// The folder takes the audio file's name without its extension.
 				return new DokanWaveProviderDirectory(System.IO.Path.GetFileNameWithoutExtension(targetFile), waveProvider);

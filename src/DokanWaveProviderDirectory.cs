@@ -19,10 +19,10 @@ namespace CueMounter
             this.Name = name;
 
             // The file is named "Artist - Title.wav", with placeholders where a tag is blank.
-            var binaryReadwaveFile = new DokanBinaryReadFile(GetMediaFileName(waveProvider.Tags) + ".wav", new WaveFile(waveProvider));
+            var binaryReadWaveFile = new DokanBinaryReadFile(GetMediaFileName(waveProvider.Tags) + ".wav", new WaveFile(waveProvider));
             // The first 1 MiB, or the whole file if it is shorter, is read once here so the header
             // and early audio are served from memory.
-            this.waveFile = new DokanCachedReadFile(binaryReadwaveFile, 1024 * 1024L);
+            this.waveFile = new DokanCachedReadFile(binaryReadWaveFile, 1024 * 1024L);
 
             this.tagsFile = new DokanReadOnlyTextFile("Info.txt", GetTagsString(waveProvider.Tags));
 
@@ -57,18 +57,18 @@ namespace CueMounter
         /// </summary>
         string GetTagsString(Tag tags)
         {
-            var totalTracksText = new StringBuilder();
+            var tagsText = new StringBuilder();
 
-            AppendIfGood(totalTracksText, "Artist", tags.JoinedPerformers);
-            AppendIfGood(totalTracksText, "Album Artist", tags.JoinedAlbumArtists);
-            AppendIfGood(totalTracksText, "Title", tags.Title);
-            AppendIfGood(totalTracksText, "Track", tags.Track);
-            AppendIfGood(totalTracksText, "Year", tags.Year);
-            AppendIfGood(totalTracksText, "Genre", tags.JoinedGenres);
-            AppendIfGood(totalTracksText, "Disc", tags.Disc);
-            AppendIfGood(totalTracksText, "Disc Count", tags.DiscCount);
+            AppendIfGood(tagsText, "Artist", tags.JoinedPerformers);
+            AppendIfGood(tagsText, "Album Artist", tags.JoinedAlbumArtists);
+            AppendIfGood(tagsText, "Title", tags.Title);
+            AppendIfGood(tagsText, "Track", tags.Track);
+            AppendIfGood(tagsText, "Year", tags.Year);
+            AppendIfGood(tagsText, "Genre", tags.JoinedGenres);
+            AppendIfGood(tagsText, "Disc", tags.Disc);
+            AppendIfGood(tagsText, "Disc Count", tags.DiscCount);
 
-            return totalTracksText.ToString();
+            return tagsText.ToString();
         }
 
         private string GetMediaFileName(Tag tag)

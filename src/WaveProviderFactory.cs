@@ -10,7 +10,7 @@ namespace CueMounter
     /// </summary>
     public class WaveProviderFactory
     {
-        public static bool TryGetWaveProvider(string fileName)
+        public static bool CanGetWaveProvider(string fileName)
         {
             string ext = Path.GetExtension(fileName).ToLower();
 
@@ -28,7 +28,7 @@ namespace CueMounter
                 return new BassWaveProvider(fileName);
             
             // Returns null for unsupported extensions, so callers must check the result or call
-            // TryGetWaveProvider first.
+            // CanGetWaveProvider first.
             return null;
         }
     }

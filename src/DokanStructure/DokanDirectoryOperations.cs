@@ -193,9 +193,9 @@ namespace CueMounter.DokanStructure
                 {
                     if (dir.Directories != null)
                     {
-                        foreach (var direc in dir.Directories)
+                        foreach (var subdirectory in dir.Directories)
                         {
-                            files.Add(CreateDirectoryFileInformation(direc));
+                            files.Add(CreateDirectoryFileInformation(subdirectory));
                         }
                     }
                     if (dir.Files != null)

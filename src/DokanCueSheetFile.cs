@@ -23,7 +23,7 @@ namespace CueMounter
         /// </summary>
         public int Index;
         /// <summary>
-        /// The FilterStream used to render WAVE from arbitrary input.
+        /// The WaveFile that renders the track from arbitrary input as WAVE.
         /// </summary>
         public WaveFile File;
         /// <summary>

@@ -160,14 +160,10 @@ namespace CueMounter
 
         private void Remount()
         {
-            if (!Mounter.IsMounted) throw new System.InvalidOperationException("Can't unmount: not mounted");
-            SetStatusTextSafe(MessageStrings.Unmounting);
-            SetMountedStatusSafe(false);
-            // Mount makes new roots, so the old ones are disposed once unmounted.
-            var roots = Mounter.CurrentOptions.RootDirectories;
-            Mounter.Unmount();
-            foreach (var root in roots) root.Dispose();
-            Mount(CurrentFile);
+            // Unmount disposes the old roots and clears CurrentFile, so the file is kept for Mount.
+            string file = CurrentFile;
+            Unmount();
+            Mount(file);
         }
 
         private void comboDriveLetter_SelectedIndexChanged(object sender, System.EventArgs e)
